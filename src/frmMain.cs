@@ -52,6 +52,7 @@ namespace VoiceFlashCards {
 		private Grammar grmChoices;
 		private ToolStripMenuItem mniExit;
 		private ToolStripMenuItem mniFirst;
+		private ToolStripMenuItem mniLoadCardStack;
 		private ToolStripMenuItem mniNext;
 		private ToolStripMenuItem mniPrevious;
 		private ToolStripMenuItem mniRandom;
@@ -183,6 +184,7 @@ namespace VoiceFlashCards {
 			this.components = new System.ComponentModel.Container();
 			this.mnuMain = new System.Windows.Forms.MenuStrip();
 			this.mnuFile = new System.Windows.Forms.ToolStripMenuItem();
+			this.mniLoadCardStack = new System.Windows.Forms.ToolStripMenuItem();
 			this.scrambleDeckToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.mniExit = new System.Windows.Forms.ToolStripMenuItem();
 			this.mnuCardControl = new System.Windows.Forms.ToolStripMenuItem();
@@ -224,11 +226,19 @@ namespace VoiceFlashCards {
 			// mnuFile
 			// 
 			this.mnuFile.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.mniLoadCardStack,
             this.scrambleDeckToolStripMenuItem,
             this.mniExit});
 			this.mnuFile.Name = "mnuFile";
 			this.mnuFile.Size = new System.Drawing.Size(35, 20);
 			this.mnuFile.Text = "&File";
+			// 
+			// mniLoadCardStack
+			// 
+			this.mniLoadCardStack.Name = "mniLoadCardStack";
+			this.mniLoadCardStack.Size = new System.Drawing.Size(192, 22);
+			this.mniLoadCardStack.Text = "&Load Card Stack";
+			this.mniLoadCardStack.Click += new System.EventHandler(this.mniLoadCardStack_Click);
 			// 
 			// scrambleDeckToolStripMenuItem
 			// 
