@@ -487,7 +487,9 @@ namespace VoiceFlashCards {
 			CardStackMoveToFirst();
 		}
 		private void mniLoadCardStack_Click(object sender, EventArgs e) {
-			fldBrowser.ShowDialog();
+			// SelectedPath keeps the last folder chosen, so Cancel must not reload it.
+			if(fldBrowser.ShowDialog() != DialogResult.OK)
+				return;
 			cardStackPath= fldBrowser.SelectedPath;
 			LoadCardStack();
 		}
@@ -692,10 +694,8 @@ namespace VoiceFlashCards {
 			if(qFiles.Length > 1) {
 				FileInfo fq= qFiles[currQ];
 				FileInfo fa= aFiles[currQ];
-				// Moving on before removing keeps currQ pointing at the card after the removed
-				// one. Once the list shrinks, that card shifts down by one, and the modulo below
-				// wraps the index to zero when the last card was removed.
-				CardStackMoveNext();
+				// Once the list shrinks, the card after the removed one shifts down to currQ, and
+				// the modulo below wraps the index to zero when the last card was removed.
 				List<FileInfo> qfiles= new List<FileInfo>(qFiles.Length);
 				qfiles.AddRange(qFiles);
 				// List.Remove takes out the first reference-equal entry, and each FileInfo in the
