@@ -107,10 +107,9 @@ namespace System.Speech.Recognition {
 				foreach(Grammar g in loaded)
 					foreach(string phrase in g.builder.choices.phrases)
 						if(string.Equals(phrase.Trim(), heard, StringComparison.OrdinalIgnoreCase)) {
-							Grammar target= g;
 							// A typed phrase is matched exactly, so the recognizer is sure of it.
 							SpeechRecognizedEventArgs recognized= new SpeechRecognizedEventArgs(new RecognitionResult(phrase, 1f));
-							operation.Post(delegate { target.OnSpeechRecognized(recognized); }, null);
+							operation.Post(delegate { g.OnSpeechRecognized(recognized); }, null);
 							break;
 						}
 			}
