@@ -142,11 +142,12 @@ namespace VoiceFlashCards {
 		}		
 		/// <summary>
 		/// Recognition events keep arriving while voice is switched off. The Enabled? check item
-		/// acts as the gate, so the grammar stays loaded.
+		/// acts as the gate, so the grammar stays loaded. Like the card menus, no command runs
+		/// before a card stack is loaded.
 		/// </summary>
 		private void Grammar_SpeechRecognized(object sender, RecognitionEventArgs e) {
 			Trace.WriteLine("Confidence: "+ e.Result.Confidence+ " Phrase: "+ e.Result.Text);
-			if(!mniVoiceEnabled.Checked)
+			if(!mniVoiceEnabled.Checked || qFiles == null)
 				return;
 			// The case labels must match the strings in voiceChoices exactly, because the
 			// recognizer returns the grammar phrase text.
@@ -718,10 +719,11 @@ namespace VoiceFlashCards {
 
 		/// <summary>
 		/// Arrow keys and Ctrl shortcuts are handled here because the web browser control would
-		/// otherwise take them before the menu does.
+		/// otherwise take them before the menu does. Like the disabled menu items, they do nothing
+		/// before a card stack is loaded.
 		/// </summary>
 		private void webBrowser_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e) {
-			if(e.Control)
+			if(e.Control && qFiles != null)
 				switch(e.KeyCode) {
 					case Keys.Left: mniPrevious_Click(sender, e); break;
 					case Keys.Right: mniNext_Click(sender, e); break;

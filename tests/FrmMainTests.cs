@@ -161,12 +161,14 @@ namespace VoiceFlashCards.Tests {
 
 		[Fact]
 		public void CardControlMovesThroughTheDeckAndWraps() {
+			PreviewKeyDownEventArgs ctrlRight= new PreviewKeyDownEventArgs(Keys.Control | Keys.Right);
+			Call("webBrowser_PreviewKeyDown", null, ctrlRight);
 			LoadStack("1.html", "2.html", "3.html");
 			Click("mniPrevious");
 			Assert.Equal(2, form.currQ);
 			Click("mniNext");
 			Assert.Equal(0, form.currQ);
-			Click("mniNext");
+			Call("webBrowser_PreviewKeyDown", null, ctrlRight);
 			Assert.Equal(1, form.currQ);
 			Click("mniFirst");
 			Assert.Equal(0, form.currQ);
@@ -241,13 +243,18 @@ namespace VoiceFlashCards.Tests {
 
 		[Fact]
 		public void VoicePhrasesRunTheirCommandsOnlyWhenEnabled() {
-			LoadStack("1.html", "2.html", "3.html");
 			StreamWriter say= new StreamWriter(voice);
 			say.AutoFlush= true;
 			StringWriter heard= new StringWriter();
 			TraceListener listener= new TextWriterTraceListener(heard);
 			Trace.Listeners.Add(listener);
 			try {
+				Click("mniVoiceEnabled");
+				say.WriteLine("Show Question");
+				PumpUntil(() => heard.ToString().Contains("Phrase: Show Question"));
+				Assert.False(form.showingQuestion);
+				Click("mniVoiceEnabled");
+				LoadStack("1.html", "2.html", "3.html");
 				say.WriteLine("Next");
 				PumpUntil(() => heard.ToString().Contains("Phrase: Next"));
 			}
