@@ -36,6 +36,12 @@ namespace VoiceFlashCards
 		{	if (c.InvokeRequired)	c.Invoke(new SetErrorDelegate(SetError), new object[] {p, c, s, msToClear});
 			else {	
 					p.SetError(c,s);
+					if (msToClear > 0) {
+						System.Windows.Forms.Timer t= new System.Windows.Forms.Timer();
+						t.Interval= msToClear;
+						t.Tick+= delegate { t.Dispose(); p.SetError(c, ""); };
+						t.Start();
+					}
 			}
 		} 
 

@@ -234,11 +234,14 @@ namespace VoiceFlashCards.Tests {
 			Assert.Equal(new string[] { "b.html" }, Names(form.aFiles));
 			Assert.Equal(0, form.currQ);
 			TextBox path= Field<TextBox>("txtActiveCardStack");
+			ErrorProvider errors= Field<ErrorProvider>("errMain");
 			Click("iveGotThatOneToolStripMenuItem");
 			Assert.Single(form.qFiles);
-			Assert.Equal("Error", Field<ErrorProvider>("errMain").GetError(path));
+			Assert.Equal("Error", errors.GetError(path));
+			PumpUntil(() => errors.GetError(path) == "");
+			Click("iveGotThatOneToolStripMenuItem");
 			Call("txtActiveCardStack_Click", path, EventArgs.Empty);
-			Assert.Equal("", Field<ErrorProvider>("errMain").GetError(path));
+			Assert.Equal("", errors.GetError(path));
 		}
 
 		[Fact]
