@@ -533,9 +533,12 @@ namespace VoiceFlashCards {
 				ThreadControl.SetVisible(webBrowser, false);
 				ThreadControl.SetVisible(pbImage, true);
 				ThreadControl.SetVisible(btnReplayFile, false);
-				// Image.FromFile keeps the file open for as long as the image lives. Each new
-				// image replaces the last one without disposing it.
+				// Image.FromFile keeps the file open for as long as the image lives, so the last
+				// image is disposed once the new one replaces it.
+				Image last= pbImage.Image;
 				ThreadControl.SetImage(pbImage, Image.FromFile(fullFileName));
+				if(last != null)
+					last.Dispose();
 			}
 			else {
 				ThreadControl.SetVisible(webBrowser, true);
