@@ -275,11 +275,7 @@ namespace VoiceFlashCards {
 			// 
 			this.mniNext.Name = "mniNext";
 			this.mniNext.ShortcutKeyDisplayString = "";
-			this.mniNext.ShortcutKeys = ((System.Windows.Forms.Keys)((((((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Space) 
-            | System.Windows.Forms.Keys.MButton) 
-            | System.Windows.Forms.Keys.RButton) 
-            | System.Windows.Forms.Keys.LButton) 
-            | System.Windows.Forms.Keys.LButton)));
+			this.mniNext.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Right)));
 			this.mniNext.Size = new System.Drawing.Size(232, 22);
 			this.mniNext.Text = "&Next";
 			this.mniNext.Click += new System.EventHandler(this.mniNext_Click);
@@ -288,11 +284,7 @@ namespace VoiceFlashCards {
 			// 
 			this.mniPrevious.Name = "mniPrevious";
 			this.mniPrevious.ShortcutKeyDisplayString = "";
-			this.mniPrevious.ShortcutKeys = ((System.Windows.Forms.Keys)((((((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Space) 
-            | System.Windows.Forms.Keys.MButton) 
-            | System.Windows.Forms.Keys.LButton) 
-            | System.Windows.Forms.Keys.LButton) 
-            | System.Windows.Forms.Keys.LButton)));
+			this.mniPrevious.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Left)));
 			this.mniPrevious.Size = new System.Drawing.Size(232, 22);
 			this.mniPrevious.Text = "&Previous";
 			this.mniPrevious.Click += new System.EventHandler(this.mniPrevious_Click);
@@ -316,9 +308,7 @@ namespace VoiceFlashCards {
 			// mniShowAnswerSide
 			// 
 			this.mniShowAnswerSide.Name = "mniShowAnswerSide";
-			this.mniShowAnswerSide.ShortcutKeys = ((System.Windows.Forms.Keys)((((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Space) 
-            | System.Windows.Forms.Keys.Back) 
-            | System.Windows.Forms.Keys.Down)));
+			this.mniShowAnswerSide.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Down)));
 			this.mniShowAnswerSide.Size = new System.Drawing.Size(232, 22);
 			this.mniShowAnswerSide.Text = "Show &Answer Side";
 			this.mniShowAnswerSide.Click += new System.EventHandler(this.mniShowAnswerSide_Click);
@@ -326,10 +316,7 @@ namespace VoiceFlashCards {
 			// mniShowQuestionSide
 			// 
 			this.mniShowQuestionSide.Name = "mniShowQuestionSide";
-			this.mniShowQuestionSide.ShortcutKeys = ((System.Windows.Forms.Keys)(((((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Space) 
-            | System.Windows.Forms.Keys.MButton) 
-            | System.Windows.Forms.Keys.RButton) 
-            | System.Windows.Forms.Keys.Up)));
+			this.mniShowQuestionSide.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Up)));
 			this.mniShowQuestionSide.Size = new System.Drawing.Size(232, 22);
 			this.mniShowQuestionSide.Text = "Show &Question Side";
 			this.mniShowQuestionSide.Click += new System.EventHandler(this.mniShowQuestionSide_Click);
